@@ -1,0 +1,8 @@
+/// <summary>
+/// Version constants compiled into the helper.
+/// </summary>
+public static class PrivivanProductVersion
+{
+    public const string ProductVersion = "25.5.9455.0";
+    public const string ProductBuildDate = "06/11/2026";
+}
