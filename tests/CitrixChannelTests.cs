@@ -10,6 +10,7 @@ using System.Threading;
 using System.Xml.Serialization;
 using PRIVIVAN.Automotive.Citrix;
 using PRIVIVAN.Automotive.Citrix.Common;
+using PRIVIVAN.Automotive.Citrix.Common.HttpManagement;
 using PRIVIVAN.Citrix.Common;
 using Xunit;
 
@@ -134,6 +135,20 @@ namespace Security.Tests
             };
             Assert.True(Listen(@"C:\db\one.lnk"));
             Assert.Equal("answer", Post("/", ""));
+        }
+
+        [Fact]
+        public void HttpManagerReportsAPortInUse()
+        {
+            var busy = new TcpListener(IPAddress.Loopback, port);
+            busy.Start();
+            var errors = new CitrixErrors();
+            using (var httpManager = new HttpManager())
+            {
+                Assert.Null(httpManager.GetHttpServer(port, false, errors, true));
+            }
+            busy.Stop();
+            Assert.Single(errors);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Net;
 
 namespace PRIVIVAN.Automotive.Citrix.Common.HttpManagement
@@ -45,7 +46,8 @@ namespace PRIVIVAN.Automotive.Citrix.Common.HttpManagement
                     httpServer.Start();
                     httpServer.BeginGetContext(OnContext, httpServer);
                 }
-                catch (Exception ex) when (ex is HttpListenerException || ex is ArgumentException)
+                // HttpListenerException, or Mono's SocketException for a port in use.
+                catch (Exception ex) when (ex is Win32Exception || ex is ArgumentException)
                 {
                     errors.Add(CitrixErrorKind.Error, ex.Message);
                     httpServer.Close();
