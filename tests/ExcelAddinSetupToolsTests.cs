@@ -32,7 +32,7 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>The exit code of the process: the one Main sets, or nonzero when an exception ends it.</summary>
+        /// <summary>The exit code that Main sets; an exception escaping Main fails the test.</summary>
         private static int Run(params string[] args)
         {
             Environment.ExitCode = 0;
@@ -40,10 +40,6 @@ namespace Security.Tests
             {
                 typeof(ExcelAddInCommandLauncher).Assembly.EntryPoint.Invoke(null, new object[] { args });
                 return Environment.ExitCode;
-            }
-            catch (TargetInvocationException)
-            {
-                return 1;
             }
             finally
             {

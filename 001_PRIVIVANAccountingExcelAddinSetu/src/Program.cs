@@ -90,7 +90,14 @@ namespace PRIVIVAN.Accounting.ExcelAddinSetupTools
                 // Stop the installer.
                 Environment.ExitCode = 1;
             }
-            catch (System.IO.DirectoryNotFoundException exception)
+            catch (System.IO.IOException exception)
+            {
+                Console.Error.WriteLine(exception.Message);
+
+                // Stop the installer.
+                Environment.ExitCode = 1;
+            }
+            catch (ArgumentException exception)
             {
                 Console.Error.WriteLine(exception.Message);
 
