@@ -59,6 +59,10 @@ namespace Security.Tests
             Assert.Equal(Path.Combine(outFolder, "photo1.PNG"), photoPath);
             Assert.True(File.Exists(photoPath));
 
+            File.WriteAllText(Path.Combine(outFolder, "out.xml"), "<lot version=\"1.1\"><message id=\"0\" /></lot>");
+            Assert.True(wrapper.ExportMessage("<message id=\"1\" />", errors, true));
+            Assert.Equal(new[] { "0", "1" }, XElement.Load(Path.Combine(outFolder, "out.xml")).Elements("message").Select(m => (string)m.Attribute("id")));
+
             File.WriteAllText(Path.Combine(outFolder, "out.xml"), "<?xml version=\"1.0\"?><autre />");
             Assert.False(wrapper.ExportMessage("<message id=\"3\" />", errors, true));
             Assert.Equal(new[] { DarvaResource.EditelSendFileInvalidFormat }, Messages());

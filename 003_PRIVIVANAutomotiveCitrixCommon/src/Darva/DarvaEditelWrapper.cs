@@ -110,9 +110,11 @@ namespace PRIVIVAN.Automotive.Citrix.Common.Darva
 
                 // Overwrite the xml declaration to force the ISO-8859-1 encoding
                 var xmlDeclaration = xmlDocument.CreateXmlDeclaration("1.0", "ISO-8859-1", null);
-                // Assumes the first child is the declaration; a loaded file lacking one would have
-                // its first node replaced.
-                xmlDocument.ReplaceChild(xmlDeclaration, xmlDocument.FirstChild);
+                // A loaded file lacking a declaration gets one before its first node.
+                if (xmlDocument.FirstChild is XmlDeclaration)
+                    xmlDocument.ReplaceChild(xmlDeclaration, xmlDocument.FirstChild);
+                else
+                    xmlDocument.InsertBefore(xmlDeclaration, xmlDocument.FirstChild);
 
                 if (xmlDocument.DocumentElement == null)
                 {
@@ -140,7 +142,16 @@ namespace PRIVIVAN.Automotive.Citrix.Common.Darva
             if (!string.IsNullOrEmpty(message))
             {
                 var sentMessageXmlDocument = new XmlDocument { XmlResolver = null };
-                sentMessageXmlDocument.LoadXml(message);
+                try
+                {
+                    sentMessageXmlDocument.LoadXml(message);
+                }
+                catch (XmlException ex)
+                {
+                    errors.Add(CitrixErrorKind.Error, DarvaResource.EditelSendFileInvalidFormat);
+                    errors.Add(CitrixErrorKind.Error, ex.Message);
+                    return false;
+                }
                 var node = xmlDocument.ImportNode(sentMessageXmlDocument.DocumentElement, true);
                 xmlDocument.DocumentElement.AppendChild(node);
             }

@@ -38,18 +38,18 @@ namespace PRIVIVAN.Automotive.Citrix.Common.Darva
 
         /// <summary>
         /// Paths are derived once here, so a null or empty folder or subscription value only shows
-        /// up later through EnsureProperties; Path.Combine throws on a null folder.
+        /// up later through EnsureProperties.
         /// </summary>
         public LocalDarvaEditelWrapper(string editelFolderPath, string stationNumber, string customerNumber, string suscriptionNumber, string editelKey )
         {
             // Compute and cache some pahts from Application Settings
             editelSuscriptionNumberDirectoryPath = string.Format(suscriptionNumberDirectoryName, suscriptionNumber);
-            editelSendMessageDirectoryPath = Path.Combine(editelFolderPath, editelSuscriptionNumberDirectoryPath, sendDirectoryName);
+            editelSendMessageDirectoryPath = Path.Combine(editelFolderPath ?? string.Empty, editelSuscriptionNumberDirectoryPath, sendDirectoryName);
             editelSendMessageFilePath = Path.Combine(editelSendMessageDirectoryPath, "out.xml");
             editelSendLinkFilePath = Path.Combine(editelSendMessageDirectoryPath, "liaison.xml");
-            editelReceivedMessageDirectoryPath = Path.Combine(editelFolderPath, editelSuscriptionNumberDirectoryPath, receiveDirectoryName);
+            editelReceivedMessageDirectoryPath = Path.Combine(editelFolderPath ?? string.Empty, editelSuscriptionNumberDirectoryPath, receiveDirectoryName);
             editelReceivedMessageFilePath = Path.Combine(editelReceivedMessageDirectoryPath, "in.xml");
-            editelContextFilePath = Path.Combine(editelFolderPath, string.Format(contextFilePath, suscriptionNumber));
+            editelContextFilePath = Path.Combine(editelFolderPath ?? string.Empty, string.Format(contextFilePath, suscriptionNumber));
 
             this.editelFolderPath = editelFolderPath;
             this.stationNumber = stationNumber;
