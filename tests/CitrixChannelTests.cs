@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using PRIVIVAN.Automotive.Citrix;
 using PRIVIVAN.Automotive.Citrix.Common;
@@ -107,6 +108,24 @@ namespace Security.Tests
 
             Assert.False(Listen(@"C:\db\two.lnk"));
             Assert.Equal(@"C:\db\one.lnk", acks.Last().DatabaseShortcutPath);
+        }
+
+        [Fact]
+        public void ConcurrentRequestsEachGetTheirOwnResponse()
+        {
+            Action<HttpRequestParams> reply = answer;
+            answer = request => ThreadPool.QueueUserWorkItem(state => reply(request));
+            Assert.True(Listen(@"C:\db\one.lnk"));
+            ServicePointManager.DefaultConnectionLimit = 16;
+            var responses = new string[640];
+            Task.WaitAll(Enumerable.Range(0, 16).Select(t => Task.Factory.StartNew(() =>
+            {
+                for (int i = t; i < responses.Length; i += 16)
+                {
+                    responses[i] = Post("/" + i, "x");
+                }
+            }, TaskCreationOptions.LongRunning)).ToArray());
+            Assert.Equal(Enumerable.Range(0, responses.Length).Select(i => "POST /" + i + " x"), responses);
         }
 
         [Fact]

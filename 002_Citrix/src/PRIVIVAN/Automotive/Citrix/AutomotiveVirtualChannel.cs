@@ -62,18 +62,25 @@ namespace PRIVIVAN.Automotive.Citrix
 			httpRequestParams.Id = Guid.NewGuid();
 
 			var eventManager = new ManualResetEvent(false);
-			this.resetEventDictionnary[httpRequestParams.Id.Value] = eventManager;
+			lock (this.resetEventDictionnary)
+			{
+				this.resetEventDictionnary[httpRequestParams.Id.Value] = eventManager;
+			}
 
 			try
 			{
 				this.SendData(OperationKind.HttpRequest, httpRequestParams);
 				eventManager.WaitOne(this.waitTimeOut);
-				if (!this.receivedParamsDictionnary.TryGetValue(httpRequestParams.Id.Value, out OperationParams operationParamsResult))
+				OperationParams operationParamsResult;
+				lock (this.resetEventDictionnary)
 				{
-					return;
-				}
+					if (!this.receivedParamsDictionnary.TryGetValue(httpRequestParams.Id.Value, out operationParamsResult))
+					{
+						return;
+					}
 
-				this.receivedParamsDictionnary.Remove(httpRequestParams.Id.Value);
+					this.receivedParamsDictionnary.Remove(httpRequestParams.Id.Value);
+				}
 
 				if (operationParamsResult is HttpResponseParams httpResponseParamsResult && httpResponseParamsResult.Response != null)
 				{
@@ -87,8 +94,12 @@ namespace PRIVIVAN.Automotive.Citrix
 			}
 			finally
 			{
-				this.resetEventDictionnary.Remove(httpRequestParams.Id.Value);
-				eventManager.Dispose();
+				lock (this.resetEventDictionnary)
+				{
+					this.resetEventDictionnary.Remove(httpRequestParams.Id.Value);
+					this.receivedParamsDictionnary.Remove(httpRequestParams.Id.Value);
+					eventManager.Dispose();
+				}
 			}
 		}
 
@@ -103,7 +114,7 @@ namespace PRIVIVAN.Automotive.Citrix
 				stream.Write(data, 0, data.Length);
 				xmlSerializer.Serialize(stream, operationParams);
 
-				this.SendData(stream.GetBuffer());
+				this.SendData(stream.ToArray());
 			}
 		}
 
@@ -211,7 +222,7 @@ namespace PRIVIVAN.Automotive.Citrix
 						{
 							try
 							{
-								url = Path.GetTempFileName() + ".html";
+								url = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".html");
 								File.WriteAllText(url, openUrlParams.Url, Encoding.UTF8);
 							}
 							catch (ArgumentException ex)
@@ -274,10 +285,13 @@ namespace PRIVIVAN.Automotive.Citrix
 				{
 					if (string.Compare(httpResponseParams.DatabaseShortcutPath, this.databaseShortcutPath) == 0)
 					{
-						if (this.resetEventDictionnary.TryGetValue(httpResponseParams.OperationId.Value, out ManualResetEvent eventManager))
+						lock (this.resetEventDictionnary)
 						{
-							this.receivedParamsDictionnary[httpResponseParams.OperationId.Value] = httpResponseParams;
-							eventManager.Set();
+							if (this.resetEventDictionnary.TryGetValue(httpResponseParams.OperationId.Value, out ManualResetEvent eventManager))
+							{
+								this.receivedParamsDictionnary[httpResponseParams.OperationId.Value] = httpResponseParams;
+								eventManager.Set();
+							}
 						}
 					}
 				}
