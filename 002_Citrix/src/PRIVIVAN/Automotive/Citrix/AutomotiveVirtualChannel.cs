@@ -78,8 +78,6 @@ namespace PRIVIVAN.Automotive.Citrix
 					{
 						return;
 					}
-
-					this.receivedParamsDictionnary.Remove(httpRequestParams.Id.Value);
 				}
 
 				if (operationParamsResult is HttpResponseParams httpResponseParamsResult && httpResponseParamsResult.Response != null)
