@@ -385,7 +385,7 @@ namespace PRIVIVAN.Automotive.Citrix
 				{
 					if (startWebBrowserParams != null)
 					{
-						WebBrowserWrapper.StartWebBrowser(new System.Uri(startWebBrowserParams.Url), (WebBrowserType)(int)startWebBrowserParams.WebBrowserType);
+						WebBrowserWrapper.StartWebBrowser(new Uri(startWebBrowserParams.Url), startWebBrowserParams.WebBrowserType);
 					}
 				}
 				catch (System.ComponentModel.Win32Exception ex)
