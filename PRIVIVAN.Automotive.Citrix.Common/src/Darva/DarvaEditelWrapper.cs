@@ -275,13 +275,13 @@ namespace PRIVIVAN.Automotive.Citrix.Common.Darva
 
         public static HashSet<string> GetImageFileNameExtensionList()
         {
-            HashSet<string> imageEcentionsList = new HashSet<string>();
+            HashSet<string> imageExtensionsList = new HashSet<string>();
             foreach (ImageCodecInfo imgCo in ImageCodecInfo.GetImageDecoders())
             {
                 string[] filenameExtensions = imgCo.FilenameExtension.Split(';');
-                imageEcentionsList.Add(filenameExtensions[0].Substring(1).ToUpper());
+                imageExtensionsList.Add(filenameExtensions[0].Substring(1).ToUpper());
             }
-            return imageEcentionsList;
+            return imageExtensionsList;
         }
     }
 }

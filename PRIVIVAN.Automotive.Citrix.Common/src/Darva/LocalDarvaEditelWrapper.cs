@@ -168,10 +168,10 @@ namespace PRIVIVAN.Automotive.Citrix.Common.Darva
             }
 
             var multimediaMode = "EDI+Pj";
-            var mmm = ConfigurationManager.AppSettings["DarvaMultimediaMode"];
-            if (!string.IsNullOrEmpty(mmm))
+            var multimediaModeSetting = ConfigurationManager.AppSettings["DarvaMultimediaMode"];
+            if (!string.IsNullOrEmpty(multimediaModeSetting))
             {
-                multimediaMode = mmm;
+                multimediaMode = multimediaModeSetting;
             }
             // Three "T_<subscription>" folders: under Out, under In, and beside them under
             // OL_<subscription>.
